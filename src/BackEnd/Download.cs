@@ -33,7 +33,7 @@ namespace BackEnd
 				
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 				if(response.StatusCode==HttpStatusCode.OK){
-	                Stream stream = response.GetResponseStream();
+	                Stream stream = CopyAndClose(response.GetResponseStream());
 					if(requestType!=null){
 	                	switch (requestType){
 	                	    case Const.REQUEST_TYPE_CONFIG:
@@ -201,10 +201,6 @@ namespace BackEnd
 				
 				failedResponse(requestType);
                 return;
-            } finally {
-                if(s!=null){
-                    s.Close();
-                }
             }
 			Thread th = new Thread(new ParameterizedThreadStart(processResponse));
 			th.Start(new Object[]{requestType,request,requestParams});

@@ -655,7 +655,7 @@ public class WebClient : Android.Webkit.WebViewClient
 		
 		var url1 = new Java.Net.URL(BackEnd.DownloadManager.mainConfig.server_url_android);
 
-		if(url1.Host!=new Java.Net.URL(BackEnd.DownloadManager.mainConfig.server_url_ipad).Host && url.IndexOf("myapp")<0){
+		if(url1.Host!=new Java.Net.URL (url).Host && url.IndexOf("myapp")<0){
 				var i = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
 				 view.StopLoading();
 				 view.StopLoading();
