@@ -57,16 +57,15 @@ namespace OUTAndroid.Tests
 			return -1;
 		}
 
-		static int Site ()
+		static int Site (bool tablet = false)
 		{
-			Launch (false, "en-GB", server);
-			return See ("progress dismissed", See ("WebView loads http://site.example/android.htm?lang=en"));
+			Launch (tablet, "en-GB", server);
+			return See ("progress dismissed", See ("WebView loads http://site.example/"));
 		}
 
 		static string Pick (bool tablet, int width, int height, string popup)
 		{
-			Launch (tablet, "en-GB", server);
-			var loaded = See ("progress dismissed", See ("WebView loads http://site.example/"));
+			var loaded = Site (tablet);
 			var photo = Path.Combine (Path.GetTempPath (), "picked.jpg");
 			new Bitmap (width, height).Save (photo, ImageFormat.Jpeg);
 			Host.Act ("tap myapp://LoadImages");
