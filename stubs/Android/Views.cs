@@ -186,13 +186,13 @@ namespace Android.Webkit
 			Host.Post (delegate {
 				Host.Show ("WebView loads " + url);
 				Client.OnPageStarted (this, url, null);
+				if (load != loading)
+					return;
 				try {
-					if (load == loading)
-						new System.Net.WebClient ().DownloadData (url);
+					new System.Net.WebClient ().DownloadData (url);
 				} catch (WebException e) when (e.Response != null) {
 				} catch (Exception e) {
-					if (load == loading)
-						Client.OnReceivedError (this, (e as WebException)?.Status == WebExceptionStatus.NameResolutionFailure ? ClientError.HostLookup : ClientError.Connect, e.Message, url);
+					Client.OnReceivedError (this, (e as WebException)?.Status == WebExceptionStatus.NameResolutionFailure ? ClientError.HostLookup : ClientError.Connect, e.Message, url);
 				}
 				if (load == loading)
 					Client.OnPageFinished (this, url);
