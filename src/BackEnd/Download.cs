@@ -105,7 +105,7 @@ namespace BackEnd
 					
 						var z=reader.Read();
 
-                    	json+=Char.ConvertFromUtf32(z);
+                    	json+=(char)z;
 				
 				}
 				}

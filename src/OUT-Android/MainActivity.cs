@@ -331,8 +331,8 @@ namespace OUTAndroid
             if (resultCode == Result.Ok) // ok
             {
                 
-                CopyImage(data.Data);
-				this.PhotoChosen();
+                if (CopyImage(data.Data))
+					this.PhotoChosen();
             
             } else {
                 this.PhotoNotChosen();
@@ -405,6 +405,11 @@ namespace OUTAndroid
                 var downloaded= string.Empty;
 				bool tryAgain = true;
 
+				if (e.Error != null) {
+					ImageHTMLFailed ();
+					return;
+				}
+
 
 
 				while (tryAgain) {
@@ -468,7 +473,7 @@ namespace OUTAndroid
 			
 		}
         
-        public void CopyImage(Android.Net.Uri uri){
+        public bool CopyImage(Android.Net.Uri uri){
             try{
                 
                 
@@ -505,6 +510,8 @@ namespace OUTAndroid
                     Resize();
                 }catch( Exception ec){
                     Console.Write(ec.ToString());
+                    Console.Write(e.ToString());
+                    return false;
                     }
                 
                 Console.Write(e.ToString());
@@ -512,7 +519,7 @@ namespace OUTAndroid
             
             
             
-            
+            return true;
 		}
         
         public void Resize(){

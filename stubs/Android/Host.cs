@@ -21,9 +21,10 @@ namespace Android
 		internal static Configuration Configuration;
 		internal static Thread Ui;
 		static BlockingCollection<Action> queue;
-		static Activity activity;
+		public static Activity Activity;
 		static TextWriter output = Console.Out;
 		static DateTime shown;
+		static bool busy;
 
 		static void Main (string[] args)
 		{
@@ -52,8 +53,8 @@ namespace Android
 			}) { IsBackground = true };
 			Ui.Start ();
 			Post (delegate {
-				activity = (Activity) Activator.CreateInstance (launcher);
-				activity.OnCreate (null);
+				Activity = (Activity) Activator.CreateInstance (launcher);
+				Activity.OnCreate (null);
 			});
 		}
 
@@ -66,9 +67,9 @@ namespace Android
 					if (!web.Client.ShouldOverrideUrlLoading (web, words [1]))
 						web.LoadUrl (words [1]);
 				} else if (words [0] == "pick") {
-					activity.OnActivityResult (activity.RequestCode, Result.Ok, new Intent { Data = Net.Uri.Parse ("file://" + Path.GetFullPath (words [1])) });
+					Activity.OnActivityResult (Activity.RequestCode, Result.Ok, new Intent { Data = Net.Uri.Parse ("file://" + Path.GetFullPath (words [1])) });
 				} else if (words [0] == "cancel") {
-					activity.OnActivityResult (activity.RequestCode, Result.Canceled, null);
+					Activity.OnActivityResult (Activity.RequestCode, Result.Canceled, null);
 				}
 			});
 		}
@@ -84,12 +85,14 @@ namespace Android
 				Screen.Add (line);
 				output.WriteLine (line);
 				shown = DateTime.Now;
+				if (line.StartsWith ("progress "))
+					busy = line != "progress dismissed";
 			}
 		}
 
 		static void Settle ()
 		{
-			while (queue.Count > 0 || DateTime.Now - shown < TimeSpan.FromSeconds (1.5))
+			while (queue.Count > 0 || DateTime.Now - shown < TimeSpan.FromSeconds (busy ? 15 : 1.5))
 				Thread.Sleep (100);
 		}
 	}

@@ -63,11 +63,17 @@ namespace OUTAndroid.Tests
 			return See ("progress dismissed", See ("WebView loads http://site.example/"));
 		}
 
+		static string Photo (int width, int height)
+		{
+			var photo = Path.Combine (Path.GetTempPath (), "picked.jpg");
+			new Bitmap (width, height).Save (photo, ImageFormat.Jpeg);
+			return photo;
+		}
+
 		static string Pick (bool tablet, int width, int height, string popup)
 		{
 			var loaded = Site (tablet);
-			var photo = Path.Combine (Path.GetTempPath (), "picked.jpg");
-			new Bitmap (width, height).Save (photo, ImageFormat.Jpeg);
+			var photo = Photo (width, height);
 			Host.Act ("tap myapp://LoadImages");
 			See ("activity started android.intent.action.CHOOSER Select photo image/*", loaded);
 			Host.Act ("pick " + photo);
@@ -146,15 +152,34 @@ namespace OUTAndroid.Tests
 		}
 
 		[Fact]
-		public void BackingOutOfTheChooserChangesNothing ()
+		public void BackingOutOfTheChooserOrPickingNoPhotoChangesNothing ()
 		{
 			var loaded = Site ();
 			Host.Act ("tap myapp://LoadImages");
 			var chooser = See ("activity started android.intent.action.CHOOSER", loaded);
 			Host.Act ("cancel");
 			Host.Act ("tap myapp://LoadImages");
+			chooser = See ("activity started android.intent.action.CHOOSER", chooser);
+			File.Copy (Photo (640, 480), FileManager.PathTo (Const.photo), true);
+			Host.Act ("pick " + Path.Combine (site, "missing.jpg"));
+			Host.Act ("tap myapp://LoadImages");
 			See ("activity started android.intent.action.CHOOSER", chooser);
+			Thread.Sleep (1000);
 			Assert.DoesNotContain (Host.Screen, l => l.StartsWith ("view added WebView"));
+		}
+
+		[Fact]
+		public void UploadPageThatCannotBeDownloadedIsReportedAsFailed ()
+		{
+			var loaded = Site ();
+			Proxy (closed);
+			Host.Act ("tap myapp://LoadImages");
+			See ("activity started android.intent.action.CHOOSER", loaded);
+			Host.Act ("pick " + Photo (640, 480));
+			var activity = (MainActivity) Host.Activity;
+			for (var tries = 0; tries < 100 && !activity.loadImageFail; tries++)
+				Thread.Sleep (100);
+			Assert.True (activity.loadImageFail);
 		}
 
 		[Fact]
