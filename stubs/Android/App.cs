@@ -143,14 +143,14 @@ namespace Android.App
 		{
 			if (!shown)
 				Host.Show ("progress " + message);
-			shown = true;
+			Host.Busy = shown = true;
 		}
 
 		public void Dismiss ()
 		{
 			if (shown)
 				Host.Show ("progress dismissed");
-			shown = false;
+			Host.Busy = shown = false;
 		}
 	}
 }

@@ -24,7 +24,7 @@ namespace Android
 		public static Activity Activity;
 		static TextWriter output = Console.Out;
 		static DateTime shown;
-		static bool busy;
+		internal static bool Busy;
 
 		static void Main (string[] args)
 		{
@@ -85,14 +85,12 @@ namespace Android
 				Screen.Add (line);
 				output.WriteLine (line);
 				shown = DateTime.Now;
-				if (line.StartsWith ("progress "))
-					busy = line != "progress dismissed";
 			}
 		}
 
 		static void Settle ()
 		{
-			while (queue.Count > 0 || DateTime.Now - shown < TimeSpan.FromSeconds (busy ? 15 : 1.5))
+			while (queue.Count > 0 || DateTime.Now - shown < TimeSpan.FromSeconds (Busy ? 15 : 1.5))
 				Thread.Sleep (100);
 		}
 	}
