@@ -280,7 +280,7 @@ namespace OUTAndroid
 		}
 
 		public string ImageName(){
-			return "photo.jpg";
+			return Const.photo;
 		}
 		
 		public string LanguageName ()
@@ -490,7 +490,7 @@ namespace OUTAndroid
                     System.IO.Stream inputStream = this.ContentResolver.OpenInputStream (uri);
                     
                     
-					var destFilename = BackEnd.FileManager.PathTo ("photo.jpg");
+					var destFilename = BackEnd.FileManager.PathTo (Const.photo);
 
                     Java.IO.FileOutputStream os = new Java.IO.FileOutputStream (destFilename);
                     int reader = 0;
@@ -526,7 +526,7 @@ namespace OUTAndroid
             
 			var bmpOptions = new BitmapFactory.Options {InScaled = false};
             
-			var file = FileManager.PathTo("photo.jpg");
+			var file = FileManager.PathTo(Const.photo);
 
 			var bitmap = BitmapFactory.DecodeFile (file, bmpOptions);
             
