@@ -103,9 +103,7 @@ namespace BackEnd
                 try {
                 while (!reader.EndOfStream){
 					
-						var z=reader.Read();
-
-                    	json+=(char)z;
+                    	json+=(char)reader.Read();
 				
 				}
 				}
@@ -182,22 +180,15 @@ namespace BackEnd
 			HttpWebRequest request= (HttpWebRequest) WebRequest.Create(createRequestURL(requestType));
 			
 			
-			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(createRequestParams(requestParams));
-			
 			request.ContentType = "application/x-www-form-urlencoded";
 			request.Method = "GET";
 			
 			request.Timeout = 10000;
             request.ReadWriteTimeout=10000;
 
-            Stream s = null;
-
-
-
             try{
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-            s = response.GetResponseStream();
-            } catch(WebException wex){
+            request.GetResponse();
+            } catch(WebException){
 				
 				failedResponse(requestType);
                 return;

@@ -272,10 +272,7 @@ namespace OUTAndroid
 			
 			bitmap.Compress (Bitmap.CompressFormat.Jpeg, 100, imgstream);
 			
-			byte[] yourByteArray;
-			yourByteArray = imgstream.ToArray ();
-			
-			return Convert.ToBase64String (yourByteArray);
+			return Convert.ToBase64String (imgstream.ToArray ());
 			
 		}
 
@@ -486,7 +483,6 @@ namespace OUTAndroid
                 Resize();
             }catch(Exception e) {
                 try {
-                    var uripath = uri.Path;
                     System.IO.Stream inputStream = this.ContentResolver.OpenInputStream (uri);
                     
                     
@@ -579,9 +575,9 @@ namespace OUTAndroid
 			int height = bm.Height;
             
 			
-			float scaleWidth = ((float)newWidth) / width;
+			float scaleWidth = newWidth / width;
 			
-			float scaleHeight = ((float)newHeight) / height;
+			float scaleHeight = newHeight / height;
 			
 			
 			
