@@ -98,19 +98,19 @@ namespace BackEnd
             if (stream != null && stream.Length!=0)
             {
                 StreamReader reader = new StreamReader(stream);
-				string json=string.Empty;
+				string html=string.Empty;
                 
                 try {
                 while (!reader.EndOfStream){
 					
-                    	json+=(char)reader.Read();
+                    	html+=(char)reader.Read();
 				
 				}
 				}
                 catch{
                 }
 
-				DownloadManager.SaveImageHTML(json);
+				DownloadManager.SaveImageHTML(html);
                     stream.Close();
                 
                 

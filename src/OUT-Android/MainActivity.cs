@@ -31,9 +31,9 @@ namespace OUTAndroid
 
 		public bool UserInterfaceIdiomIsPhone {
 			get {
-				var currentOrientation = Resources.Configuration.ScreenLayout & Android.Content.Res.ScreenLayout.SizeMask;
-				return (currentOrientation == Android.Content.Res.ScreenLayout.SizeSmall
-				|| currentOrientation == Android.Content.Res.ScreenLayout.SizeNormal);
+				var screenSize = Resources.Configuration.ScreenLayout & Android.Content.Res.ScreenLayout.SizeMask;
+				return (screenSize == Android.Content.Res.ScreenLayout.SizeSmall
+				|| screenSize == Android.Content.Res.ScreenLayout.SizeNormal);
 				
 			}
 			
@@ -489,14 +489,14 @@ namespace OUTAndroid
 					var destFilename = BackEnd.FileManager.PathTo (Const.photo);
 
                     Java.IO.FileOutputStream os = new Java.IO.FileOutputStream (destFilename);
-                    int reader = 0;
+                    int count = 0;
                     byte[] buffer = new byte[1024];
                     
-                    reader = inputStream.Read (buffer, 0,1024);
+                    count = inputStream.Read (buffer, 0,1024);
                     
-                    while(reader!=0){
-                        os.Write(buffer,0,reader);
-                        reader = inputStream.Read (buffer, 0,1024);
+                    while(count!=0){
+                        os.Write(buffer,0,count);
+                        count = inputStream.Read (buffer, 0,1024);
                     }
                     
                     inputStream.Close ();
