@@ -165,7 +165,7 @@ namespace BackEnd
 			
 		}
 		
-		public static void DownloadImageHMTL ()
+		public static void DownloadImageHTML ()
 		{
 			
 			doRequest(Const.REQUEST_TYPE_WEB2);

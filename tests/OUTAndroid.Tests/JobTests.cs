@@ -197,14 +197,14 @@ namespace OUTAndroid.Tests
 			Proxy (server);
 			DownloadManager.SaveConfig (File.ReadAllText (Path.Combine (site, "MIC_config_Telvovik/MIC_output_config_live.json")));
 			DownloadManager.ImageHTML = null;
-			Download.DownloadImageHMTL ();
+			Download.DownloadImageHTML ();
 			for (var tries = 0; tries < 100 && DownloadManager.ImageHTML == null; tries++)
 				Thread.Sleep (100);
 			Assert.Equal (File.ReadAllText (Path.Combine (site, "upload.htm")), DownloadManager.ImageHTML);
 			var failed = false;
 			Download.ImageHTMLFail = () => failed = true;
 			Proxy (closed);
-			Download.DownloadImageHMTL ();
+			Download.DownloadImageHTML ();
 			Assert.True (failed);
 		}
 
