@@ -7,7 +7,7 @@ namespace OUTAndroid
 	{
 		public static bool IsOnline (Context context)
 		{
-			ConnectivityManager cm = (ConnectivityManager)context.GetSystemService ("connectivity");
+			ConnectivityManager cm = (ConnectivityManager)context.GetSystemService (Context.ConnectivityService);
 			NetworkInfo networkInfo = cm.ActiveNetworkInfo;
    
 			return ((networkInfo != null) && networkInfo.IsConnectedOrConnecting);

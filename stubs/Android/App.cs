@@ -159,12 +159,13 @@ namespace Android.Content
 {
 	public class Context
 	{
+		public const string ConnectivityService = "connectivity";
 		public Resources Resources { get; } = new Resources ();
 		public ContentResolver ContentResolver { get; } = new ContentResolver ();
 
 		public object GetSystemService (string name)
 		{
-			return name == "connectivity" ? new Net.ConnectivityManager () : null;
+			return name == ConnectivityService ? new Net.ConnectivityManager () : null;
 		}
 
 		public void StartActivity (Intent intent)
