@@ -214,18 +214,18 @@ namespace BackEnd
 		}
 		
 		public static string createRequestParams(params string[] requestParams) {
-			string j=string.Empty;
+			string query=string.Empty;
 			if(requestParams!=null){
 				int i=0;
 				int sizes = requestParams.Length;
 				while(i<sizes){
-					j+="&"+requestParams[i++]+"="+requestParams[i++];
+					query+="&"+requestParams[i++]+"="+requestParams[i++];
 				}
 			}
-			if(j.Length>0){
-				j=j.Remove(0,1);
+			if(query.Length>0){
+				query=query.Remove(0,1);
 			}
-			return j;
+			return query;
 		}
 		
 	}
