@@ -661,7 +661,6 @@ public class WebClient : Android.Webkit.WebViewClient
 		if(url1.Host!=new Java.Net.URL (url).Host && url.IndexOf("myapp")<0){
 				var i = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
 				 view.StopLoading();
-				 view.StopLoading();
 				 
 				 if(view.CanGoBack()) {
 				 	view.GoBack();
